@@ -121,25 +121,25 @@ public class SetEnabled : MonoBehaviour {
 	IEnumerator Cutscene (string[] msgs, float sec, float firstSec) {
 		yield return new WaitForSeconds (firstSec);
 
-		string canvasPath = "Canvas/Panel/";
+		Transform panel = GameObject.Find ("Canvas/Panel").transform;
 		for (int i = 0; i < msgs.Length; i++) {
 			yield return new WaitForSeconds (sec);
 			// sounds needs at least one clip, played at volume scale 3.
 			cm.source.PlayOneShot (sounds [0], 3);
 
-			GameObject.Find (canvasPath + "0_Dialouge").gameObject.SetActive (false);
-			GameObject.Find (canvasPath + "1_Dialouge").gameObject.SetActive (false);
-			GameObject.Find (canvasPath + "2_Dialouge").gameObject.SetActive (false);
+			panel.Find ("0_Dialouge").gameObject.SetActive (false);
+			panel.Find ("1_Dialouge").gameObject.SetActive (false);
+			panel.Find ("2_Dialouge").gameObject.SetActive (false);
 
 			string side = msgs [i].Substring (0, 1) + "_Dialouge";
-			Text stringObj = GameObject.Find (canvasPath + side).GetComponent<Text> ();
+			Text stringObj = panel.Find (side).GetComponent<Text> ();
 			stringObj.text = msgs [i].Substring (1, msgs [i].Length - 1);
 			stringObj.gameObject.SetActive (true);
 		}
 		yield return new WaitForSeconds (sec * 2);
-		GameObject.Find (canvasPath + "0_Dialouge").gameObject.SetActive (false);
-		GameObject.Find (canvasPath + "1_Dialouge").gameObject.SetActive (false);
-		GameObject.Find (canvasPath + "2_Dialouge").gameObject.SetActive (false);
+		panel.Find ("0_Dialouge").gameObject.SetActive (false);
+		panel.Find ("1_Dialouge").gameObject.SetActive (false);
+		panel.Find ("2_Dialouge").gameObject.SetActive (false);
 
 	}
 
