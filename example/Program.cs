@@ -93,7 +93,7 @@ public static class Game
 		}
 	}
 
-	// Each object of the scene; for characters and guards the clip playing and the body's look.
+	// Each object of the scene; for characters and guards the clip playing, the body's look and the path drawn.
 	static void Look()
 	{
 		foreach (Transform t in Engine.roots.ToList())
@@ -101,10 +101,15 @@ public static class Game
 			string line = $"{t.name}  {t.tag}  {t.position}  {(t.gameObject.activeSelf ? "active" : "inactive")}";
 			var model = t.Find("Male01") ?? t.Find("Guard01");
 			var body = t.GetComponentInChildren<SkinnedMeshRenderer>();
+			var path = t.GetComponent<LineRenderer>();
 			if (model != null)
-				line += $"  {model.GetComponent<Animation>().playing}  body {body.sharedMesh?.name} {body.sharedMaterial.name}  outline {body.sharedMaterial.GetColor("_OutlineColor")}";
-			else if (t.GetComponent<Renderer>() != null)
-				line += "  " + t.GetComponent<Renderer>().sharedMaterial.name;
+			{
+				line += $"  facing {t.eulerAngles.y:F0}  {model.GetComponent<Animation>().playing}  body {body.sharedMesh?.name} {body.sharedMaterial.name}  outline {body.sharedMaterial.GetColor("_OutlineColor")}";
+				if (path != null && path.positionCount > 1)
+					line += "  path to " + path.GetPosition(path.positionCount - 1);
+			}
+			else if (t.GetComponent<Renderer>() is Renderer r)
+				line += "  " + (r.enabled ? r.sharedMaterial.name : "hidden");
 			System.Console.WriteLine(line);
 		}
 	}

@@ -114,7 +114,7 @@ namespace UnityEngine
 	public class Object
 	{
 		public virtual string name { get; set; }
-		public virtual bool alive => true;
+		internal virtual bool alive => true;
 
 		// As in Unity, a destroyed object compares equal to null.
 		static bool Gone(Object o) => (object)o == null || !o.alive;
@@ -180,7 +180,7 @@ namespace UnityEngine
 			Engine.roots.Add(transform);
 		}
 
-		public override bool alive => !dead;
+		internal override bool alive => !dead;
 		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -229,7 +229,7 @@ namespace UnityEngine
 	{
 		public GameObject gameObject;
 
-		public override bool alive => gameObject.alive;
+		internal override bool alive => gameObject.alive;
 		public override string name { get => gameObject.name; set => gameObject.name = value; }
 		public Transform transform => gameObject.transform;
 		public string tag { get => gameObject.tag; set => gameObject.tag = value; }

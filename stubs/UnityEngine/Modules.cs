@@ -230,21 +230,11 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float pitch = 1;
-		public bool isPlaying;
 
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1) => Engine.Print("sound: " + clip.name);
 
-		public void Play()
-		{
-			isPlaying = true;
-			Engine.Print("music: " + clip.name + " plays");
-		}
-
-		public void Pause()
-		{
-			isPlaying = false;
-			Engine.Print("music: " + clip.name + " paused");
-		}
+		public void Play() => Engine.Print("music: " + clip.name + " plays");
+		public void Pause() => Engine.Print("music: " + clip.name + " paused");
 	}
 
 	public class AnimationState
