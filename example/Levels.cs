@@ -1,7 +1,6 @@
 // The game's scenes, built in code as Unity would load them from the scene files: "menu", "01",
 // "02" and "end". Clips, meshes, textures, materials and the skin are blank placeholders that carry
 // only a name.
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
