@@ -100,10 +100,10 @@ public static class Game
 		{
 			string line = $"{t.name}  {t.tag}  {t.position}  {(t.gameObject.activeSelf ? "active" : "inactive")}";
 			var model = t.Find("Male01") ?? t.Find("Guard01");
-			var body = t.GetComponentInChildren<SkinnedMeshRenderer>();
-			var path = t.GetComponent<LineRenderer>();
 			if (model != null)
 			{
+				var body = t.GetComponentInChildren<SkinnedMeshRenderer>();
+				var path = t.GetComponent<LineRenderer>();
 				line += $"  facing {t.eulerAngles.y:F0}  {model.GetComponent<Animation>().playing}  body {body.sharedMesh?.name} {body.sharedMaterial.name}  outline {body.sharedMaterial.GetColor("_OutlineColor")}";
 				if (path != null && path.positionCount > 1)
 					line += "  path to " + path.GetPosition(path.positionCount - 1);
