@@ -57,7 +57,7 @@ public static class Levels
 
 		var ground = Make("Ground", null, "Untagged", 0, 20).AddComponent<BoxCollider>();
 		ground.size = new Vector3(16, 0, 50);
-		Solid("Crate", "Prop", -4, 3, Box("crate", 1, 2, 1));
+		Solid("Crate", "Prop", -4, 3, Box("crate", 1, 1.5f, 1));
 		Solid("Plant", "Prop", -5, -2, Box("plant", 1, 2, 1));
 		Solid("Wall", "Untagged", -3.5f, -1, Box("wall", 0.5f, 3, 2));
 		var gate = Solid("Gate", "Untagged", 6, 18, Box("gate", 4, 3, 0.5f));
@@ -105,6 +105,8 @@ public static class Levels
 		radio.sceneCam = cm.transform;
 		radio.objs = new[] { yellow };
 		radio.switchPlayerIndex = 0;
+		radio.messages = new[] { "2Yellow here. I'll follow you." };
+		radio.secString = 1;
 		radio.sounds = Clips("radio");
 
 		Canvas();

@@ -63,9 +63,8 @@ public class CharacterMovement : MonoBehaviour
         {
             var targetDirection = shootItem.position - transform.position;
 
-            // angularSpeed is in degrees per second but RotateTowards takes radians, so turning
-            // toward the shot target runs at a different rate than agent steering.
-            float rotSpeed = transform.GetComponent<UnityEngine.NavMeshAgent>().angularSpeed * Time.deltaTime;
+            // angularSpeed is in degrees per second but RotateTowards takes radians.
+            float rotSpeed = transform.GetComponent<UnityEngine.NavMeshAgent>().angularSpeed * Mathf.Deg2Rad * Time.deltaTime;
 
             Vector3 newDirection = Vector3.RotateTowards(transform.forward, targetDirection, rotSpeed, 0.0f);
 

@@ -239,7 +239,7 @@ public class ControlManager : MonoBehaviour
                         RaycastHit hitA;
                         // Line of sight from one unit above the player; the prop must be the first
                         // thing hit, otherwise the fail sound plays.
-                        if (Physics.Raycast(selected.position + Vector3.up, hit.transform.position - selected.position + Vector3.up, out hitA))
+                        if (Physics.Raycast(selected.position + Vector3.up, hit.transform.position - selected.position, out hitA))
                         {
                             if (hitA.transform == hit.transform)
                             {

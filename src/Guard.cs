@@ -124,7 +124,7 @@ public class Guard : MonoBehaviour {
 			// Face towards
 			Vector3 targetDir = target.position - transform.position;
 
-			float step = agent.angularSpeed * Time.deltaTime;
+			float step = agent.angularSpeed * Mathf.Deg2Rad * Time.deltaTime;
 			Vector3 newDir = Vector3.RotateTowards (transform.forward, targetDir, step, 0.0f);
 			// The guard is only turned by hand while stopped. Otherwise the agent steers.
 			if (!canMove) {

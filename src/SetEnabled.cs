@@ -31,6 +31,7 @@ public class SetEnabled : MonoBehaviour {
 	public AudioClip[] sounds;
 
 	bool set;
+	bool told; // The messages show once, whether or not set is raised.
 
 	void Start () {
 
@@ -77,9 +78,9 @@ public class SetEnabled : MonoBehaviour {
 				}
 			}
 
-			if (messages.Length > 0 && !set) {
+			if (messages.Length > 0 && !told) {
 				StartCoroutine (Cutscene (messages, secString, 1));
-				set = true;
+				told = true;
 			}
 
 		}

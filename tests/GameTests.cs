@@ -291,6 +291,11 @@ public class GameTests
 		Run("button Continue", "wait 1.1");
 		Assert.Equal("level music", GameObject.Find("_Music").GetComponent<AudioSource>().clip.name);
 		Assert.Single(Engine.log, "music: level music plays");
+		Control().GetComponent<SaveLoad>().Save("01");
+		Game.Start();
+		Run("button Continue", "wait 1.1");
+		Assert.Equal(new[] { "scene: menu", "scene: 01", "scene: 01" }, Engine.log.Where(l => l.StartsWith("scene:")));
+		Assert.Single(Engine.log, "music: level music plays");
 	}
 
 	[Fact]
@@ -309,6 +314,8 @@ public class GameTests
 		Run("button Select Red", "click 5 2", "wait 2", "cancel", "click 7 0");
 		Assert.True(Said("sound: radio"));
 		Assert.Equal(new Color(1, 1, 0, 1), Outline("Yellow"));
+		Run("wait 1");
+		Assert.Equal("Yellow here. I'll follow you.", Find("Canvas/Panel/2_Dialouge").GetComponent<Text>().text);
 		Run("button Select Green", "click 0 7", "wait 5");
 		Assert.Equal("Guards ahead. Keep out of their sight.", Find("Canvas/Panel/0_Dialouge").GetComponent<Text>().text);
 		Run("wait 2");
