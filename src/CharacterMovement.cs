@@ -16,7 +16,7 @@ public class CharacterMovement : MonoBehaviour
 
     public Transform target;
     private float baseSpeed = 0;
-    private UnityEngine.NavMeshAgent agent;
+    private NavMeshAgent agent;
     private bool dead = false;
 
     [System.NonSerialized]
@@ -29,7 +29,7 @@ public class CharacterMovement : MonoBehaviour
 
     void Start()
     {
-        agent = GetComponent<UnityEngine.NavMeshAgent>();
+        agent = GetComponent<NavMeshAgent>();
         // Speed read once at start so canMove can zero the agent speed and later restore it.
         baseSpeed = agent.speed;
     }
@@ -64,7 +64,7 @@ public class CharacterMovement : MonoBehaviour
             var targetDirection = shootItem.position - transform.position;
 
             // angularSpeed is in degrees per second but RotateTowards takes radians.
-            float rotSpeed = transform.GetComponent<UnityEngine.NavMeshAgent>().angularSpeed * Mathf.Deg2Rad * Time.deltaTime;
+            float rotSpeed = transform.GetComponent<NavMeshAgent>().angularSpeed * Mathf.Deg2Rad * Time.deltaTime;
 
             Vector3 newDirection = Vector3.RotateTowards(transform.forward, targetDirection, rotSpeed, 0.0f);
 
@@ -82,11 +82,11 @@ public class CharacterMovement : MonoBehaviour
         
         // Walk speed scales with agent velocity; the 0.01 keeps it above zero when standing, e.g.
         // velocity 3.1 gives speed 1.0.
-        animSource.GetComponent<Animation>()["Walk"].speed = (GetComponent<UnityEngine.NavMeshAgent>().velocity.magnitude + 0.01f) / 3.1f;
+        animSource.GetComponent<Animation>()["Walk"].speed = (GetComponent<NavMeshAgent>().velocity.magnitude + 0.01f) / 3.1f;
         
         // Shooting holds its own animations, and a dead character keeps Death instead of falling
         // back to Idle.
-        if (GetComponent<UnityEngine.NavMeshAgent>().velocity.magnitude / 3.5f > 0.1f && !shooting)
+        if (GetComponent<NavMeshAgent>().velocity.magnitude / 3.5f > 0.1f && !shooting)
         {
             animSource.GetComponent<Animation>().CrossFade("Walk");
         }
@@ -114,7 +114,7 @@ public class CharacterMovement : MonoBehaviour
             cm.control = false;
 
             canMove = false;
-            GetComponent<UnityEngine.NavMeshAgent>().enabled = false;
+            GetComponent<NavMeshAgent>().enabled = false;
             target = null;
 
             // Kill effects, sound and Death animation run only on the first call, so repeated hits
@@ -203,7 +203,7 @@ public class CharacterMovement : MonoBehaviour
             line = gameObject.AddComponent<LineRenderer>();
         }
         
-        UnityEngine.NavMeshPath path = agent.path;
+        NavMeshPath path = agent.path;
 
         line.SetVertexCount(path.corners.Length);
 
@@ -214,7 +214,7 @@ public class CharacterMovement : MonoBehaviour
 
         // Line hidden when the character is held without a target, or stopped within 1 unit of the
         // path end.
-        if ((!canMove && target == null) || (GetComponent<UnityEngine.NavMeshAgent>().velocity.magnitude / 3.5f <= 0 && Vector3.Distance(transform.position, agent.pathEndPosition) <= 1))
+        if ((!canMove && target == null) || (GetComponent<NavMeshAgent>().velocity.magnitude / 3.5f <= 0 && Vector3.Distance(transform.position, agent.pathEndPosition) <= 1))
         {
             line.SetVertexCount(0);
         }
