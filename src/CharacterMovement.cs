@@ -100,12 +100,12 @@ public class CharacterMovement : MonoBehaviour
     }
 
     // Called from ControlManager.cs when in follow mode and item shoot
-    public void Shoot(bool a, Transform item)
+    public void Shoot(bool killed, Transform item)
     {
-        // a true means this character is killed; false means it shoots item, which must be a
+        // True means this character is killed; false means it shoots item, which must be a
         // guard.
         ControlManager cm = GameObject.Find("Main Camera").GetComponent<ControlManager>();
-        if (a)
+        if (killed)
         {
             // Kill player
             Time.timeScale = 0.3f;

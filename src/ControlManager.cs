@@ -507,7 +507,7 @@ public class ControlManager : MonoBehaviour
     }
     
     // Called when pressing the yellow button, when the member is already selected
-    public void SelectChar(GameObject a)
+    public void SelectChar(GameObject player)
     {
         if (selected != null)
         {
@@ -516,8 +516,8 @@ public class ControlManager : MonoBehaviour
 
         // Hover before Select turns the outline camera on; hovered is then cleared so the next
         // hover does not reset the outline.
-        Hover(true, a.transform, new Color(0f, 0f, 0.7f, 1f));
-        Select(true, a.transform);
+        Hover(true, player.transform, new Color(0f, 0f, 0.7f, 1f));
+        Select(true, player.transform);
         hovered = null;
     }
 
@@ -587,25 +587,25 @@ public class ControlManager : MonoBehaviour
     }
 
     // Music control
-    public void Music(Text textA)
+    public void Music(Text label)
     {
         if (GameObject.Find("_Music") != null)
         {
             bool on = true;
             // Toggles on the label: a note shows music is playing and tapping stops it; any other
             // label starts it.
-            if (textA.text == "♫" || textA.text == "♪")
+            if (label.text == "♫" || label.text == "♪")
                 on = false;
             
             if (on)
             {
                 GameObject.Find("_Music").GetComponent<MusicScript>().PlayMusic();
-                textA.text = "♫";
+                label.text = "♫";
             }
             else
             {
                 GameObject.Find("_Music").GetComponent<MusicScript>().StopMusic();
-                textA.text = "ø";
+                label.text = "ø";
             }
         }
     }

@@ -129,15 +129,15 @@ public class Door : MonoBehaviour {
 		}
 	}
 
-	IEnumerator DoAction(string act, bool bl, int a, float mult) {
+	IEnumerator DoAction(string act, bool active, int sound, float mult) {
 
 		if (sounds.Length > 0) {
-			cm.source.PlayOneShot (sounds [a]);
+			cm.source.PlayOneShot (sounds [sound]);
 		}
 		yield return new WaitForSeconds (delay * mult);
 
 		if (act == "Obj") {
-			obj.SetActive(bl);
+			obj.SetActive(active);
 		}
 
 		if (act == "Scene") {

@@ -17,10 +17,10 @@ public class Explode : MonoBehaviour {
 	/// </summary>
 	void Update () {
 		if (explode) {
-			Collider[] col2 = Physics.OverlapSphere (
+			Collider[] hits = Physics.OverlapSphere (
 				                  transform.position, col.radius, lm);
-			if (col2.Length > 0) {
-				foreach (Collider c in col2) {
+			if (hits.Length > 0) {
+				foreach (Collider c in hits) {
 					// Skips itself, since an exploding guard is also tagged Guard.
 					if (c.transform.tag == "Guard" && c.transform != transform) {
 						print (c.transform + " " + transform);

@@ -96,21 +96,21 @@ public class SetEnabled : MonoBehaviour {
 		}
 	}
 
-	IEnumerator DoAction(int index, bool bl, int a) {
+	IEnumerator DoAction(int index, bool active, int sound) {
 
 		// Raised before the delay so re-entry can't start a second action.
 		set = true;
 		if (sounds.Length > 0) {
-			cm.source.PlayOneShot (sounds [a]);
+			cm.source.PlayOneShot (sounds [sound]);
 		}
 		yield return new WaitForSeconds (delay);
 
 		if ((index) == -1) {
 			foreach (GameObject go in objs) {
-				go.SetActive (bl);
+				go.SetActive (active);
 			}
 		} else {
-			objs [index].SetActive (bl);
+			objs [index].SetActive (active);
 		}
 
 	}
