@@ -66,8 +66,7 @@ public class Door : MonoBehaviour {
 				// least that long.
 				string compare = other.transform.Find ("Male01").GetComponentInChildren<Renderer> ().material.name.Substring (
 					                 0, targetMat.name.Length);
-				string compare2 = targetMat.name;
-				if (compare != compare2) {
+				if (compare != targetMat.name) {
 					return;
 				}
 			}
@@ -107,8 +106,7 @@ public class Door : MonoBehaviour {
 			if (targetMat != null && other.tag == "Player") {
 				string compare = other.transform.Find ("Male01").GetComponentInChildren<Renderer> ().material.name.Substring (
 					                 0, targetMat.name.Length);
-				string compare2 = targetMat.name;
-				if (compare != compare2) {
+				if (compare != targetMat.name) {
 					return;
 				}
 			}

@@ -56,8 +56,7 @@ public class SetEnabled : MonoBehaviour {
 			if (targetMat != null && other.tag == "Player") {
 				string compare = other.transform.Find ("Male01").GetComponentInChildren<Renderer> ().material.name.Substring (
 					                 0, targetMat.name.Length);
-				string compare2 = targetMat.name;
-				if (compare != compare2) {
+				if (compare != targetMat.name) {
 					return;
 				}
 			}
@@ -105,7 +104,7 @@ public class SetEnabled : MonoBehaviour {
 		}
 		yield return new WaitForSeconds (delay);
 
-		if ((index) == -1) {
+		if (index == -1) {
 			foreach (GameObject go in objs) {
 				go.SetActive (active);
 			}
